@@ -1,0 +1,7 @@
+namespace JALNEDOR.InGenious.Installer.CLI.Combined
+{
+    public class Arguments
+    {
+        public const string ForceUninstall = "-f";
+    }
+}

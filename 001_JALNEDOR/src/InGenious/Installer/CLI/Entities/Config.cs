@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using System.Security;
+
+namespace JALNEDOR.InGenious.Installer.CLI.Entities
+{
+    public class Config
+    {
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string CompanyId { get; set; }
+        public string EncryptionKey { get; set; }
+        public List<String> FoldersToEncrypt { get; set; }
+        public List<String> FoldersToBackup { get; set; }
+        public string BackupFolder { get; set; }
+        public string RestoreFolder { get; set; }
+        public string BackupFileExtensions { get; set; }
+        public bool BackupEncryptedFiles { get; set; }
+        public bool BackupOnline { get; set; }
+        public string OnlineUserId { get; set; }
+        public DateTime? LastOnlineBackupDate { get; set; }
+        public string CF360_InstallationPath { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using JALNEDOR.FileSecure.Installer.CLI.Entities;
+using JALNEDOR.FileSecure.Installer.CLI.Constants;
+using JALNEDOR.FileSecure.Installer.CLI.InstallationSteps.Information;
+
+namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps.Information
+{
+    public static class UserPrefs
+    {
+        public static string InstallationFolder { get; set; }
+        public static bool IsCreateDesktopShortcut { get; set; }
+        public static bool IsCreateStartmenuShortcut { get; set; }
+        public static bool IsLaunchAfterInstall { get; set; }
+        public static bool UserExists { get; set; }
+
+    }
+}

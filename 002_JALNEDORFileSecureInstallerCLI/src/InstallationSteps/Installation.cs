@@ -1,0 +1,289 @@
+using System;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.ServiceProcess;
+using IWshRuntimeLibrary;
+using System.Runtime.InteropServices;
+using JALNEDOR.FileSecure.Installer.CLI.AppPreferences;
+using JALNEDOR.FileSecure.Installer.CLI.InstallationSteps.Information;
+
+namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
+{
+     public class Installation
+     {
+          private string finalPath;
+          private readonly System.Threading.AutoResetEvent installationCompletedEvent;
+
+          public Installation(System.Threading.AutoResetEvent loggedInEvent)
+          {
+               installationCompletedEvent = loggedInEvent;
+          }
+
+          public async System.Threading.Tasks.Task PerformInstall()
+          {
+               Console.WriteLine("Starting install...");
+               await System.Threading.Tasks.Task.Delay(1000);
+
+               Console.WriteLine("Downloading installation package... ");
+               string downloadURL = @"https://downloads.example/download/CalneRel%20FileSecure.zip";
+               string archiveFileName = "CFFileSecureFiles.zip";
+               string downloadDirectoryAppData = Constants.Utility.GetApplicationDirectory();
+               finalPath = Path.Combine(downloadDirectoryAppData, archiveFileName);
+
+               if (File.Exists(finalPath))
+               {
+                    Console.WriteLine($"{Environment.NewLine}Required files already downloaded");
+                    Client_DownloadFileCompleted(null, null);
+               }
+               else
+               {
+                    _downloadProgress = new ProgressBar();
+                    using WebClient client = new();
+                    client.DownloadFileAsync(new Uri(downloadURL), finalPath);
+                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(Client_DownloadFileCompleted);
+                    client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Client_DownloadProgressChanged);
+               }
+          }
+
+          ProgressBar _downloadProgress;
+          private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+          {
+               _downloadProgress.Report((double)e.ProgressPercentage / 100);
+          }
+
+          private void Client_DownloadFileCompleted(object p1, object p2)
+          {
+               if (_downloadProgress != null)
+               {
+                    _downloadProgress.Dispose();
+                    Console.WriteLine();
+               }
+
+               try
+               {
+                    Console.WriteLine("Extracting installation files...");
+                    string programFilesFolder = Information.UserPrefs.InstallationFolder;
+                    ExtractProgramFiles(finalPath, programFilesFolder);
+
+                    Console.WriteLine("Registering application files...");
+                    string productFolder = Constants.Utility.GetProgramFilesFolder() + "\\CalneRel\\Common\\";
+                    if (!Directory.Exists(productFolder))
+                    {
+                         _ = Directory.CreateDirectory(productFolder);
+                    }
+
+                    DirectoryCopy(Path.Combine(programFilesFolder, "Configs"));
+                    UserConfig.SaveUserConfig();
+
+                    ModifyRegistry(Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.DecryptApp.exe"),
+                                    Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.EncryptApp.exe"),
+                                     Path.Combine(programFilesFolder, "lock-128.ico"));
+
+                    System.Threading.Thread.Sleep(1000);
+                    Console.WriteLine("Creating application shortcuts...");
+
+                    InstallService(programFilesFolder + "\\JALNEDOR.FileSecure.App.exe");
+                    ServiceController serv = new("CalneRel FileSecure");
+
+                    serv.Start();
+
+                    if (Information.UserPrefs.IsCreateStartmenuShortcut)
+                    {
+                         string targetFileLocation = Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.UIApp.exe");
+                         string shortcutLocation = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
+
+                         CreateShortcut("CalneRel Security", shortcutLocation, targetFileLocation, "FileSecure Admin Console", Path.Combine(programFilesFolder, "logo.ico"));
+                    }
+                    if (Information.UserPrefs.IsCreateDesktopShortcut)
+                    {
+                         string targetFileLocation = Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.UIApp.exe");
+                         string shortcutLocation = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+
+                         CreateShortcut("CalneRel Security", shortcutLocation, targetFileLocation, "FileSecure Admin Console", Path.Combine(programFilesFolder, "logo.ico"));
+                    }
+
+                    System.Threading.Thread.Sleep(1000);
+                    Console.WriteLine("Initializing services...");
+
+                    string appsDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "My Secured Documents");
+                    if (!Directory.Exists(appsDirectory))
+                    {
+                         _ = Directory.CreateDirectory(appsDirectory);
+                    }
+
+                    System.Threading.Thread.Sleep(500);
+               }
+               finally
+               {
+                    installationCompletedEvent.Set();
+               }
+          }
+
+          /* Modify the registry to show context menu entries for File Secure app */
+          public static void ModifyRegistry(string decryptPath, string encryptPath, string iconPath)
+          {
+               Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@".$enc", true);
+               classesKey.SetValue("", "filesecurefile");
+               classesKey.Close();
+
+               Microsoft.Win32.RegistryKey str = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
+               Microsoft.Win32.RegistryKey command = str.CreateSubKey("shell", true).CreateSubKey("open").CreateSubKey("command");
+               command.SetValue("", string.Format("\"{0}\" \"%1\" \"1\"", decryptPath));
+               command.Close();
+               str.Close();
+
+               Microsoft.Win32.RegistryKey shellKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
+               Microsoft.Win32.RegistryKey decryptCommand = shellKey.CreateSubKey("shell", true).CreateSubKey("Decrypt with FileSecure", true).CreateSubKey("command", true);
+               decryptCommand.SetValue("", string.Format("\"{0}\" \"%1\" \"0\"", decryptPath));
+               decryptCommand.Close();
+               shellKey.Close();
+
+               /* Application icon */
+               Microsoft.Win32.RegistryKey iconKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
+               Microsoft.Win32.RegistryKey icon = iconKey.CreateSubKey("DefaultIcon", true);
+               icon.SetValue("", "\"" + iconPath + "\"");
+               icon.Close();
+               iconKey.Close();
+
+
+               Microsoft.Win32.RegistryKey Contextkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("*", true).OpenSubKey("shell", true);
+               Microsoft.Win32.RegistryKey cont_command = Contextkey.CreateSubKey("Encrypt with FileSecure", true).CreateSubKey("command", true);
+               cont_command.SetValue("", string.Format("\"{0}\" \"%1\"", encryptPath));
+               Contextkey.Close();
+          }
+
+          private static void ExtractProgramFiles(string sourceArchiveFileName, string destinationDirectoryName)
+          {
+               ExtractZip(sourceArchiveFileName, destinationDirectoryName);
+               File.Delete(sourceArchiveFileName);
+          }
+
+          public static bool ExtractZip(string archivePath, string extractionPath)
+          {
+               bool result = true;
+               ZipArchive archive = null;
+               Directory.CreateDirectory(extractionPath);
+
+               try
+               {
+                    archive = ZipFile.OpenRead(archivePath);
+                    foreach (ZipArchiveEntry entry in archive.Entries)
+                    {
+                         if (entry.FullName.EndsWith("/", StringComparison.OrdinalIgnoreCase))
+                         {
+                              _ = Directory.CreateDirectory(Path.Combine(extractionPath, entry.FullName));
+                         }
+                         else
+                         {
+                              string fullFileName = entry.FullName;
+                              int lastIndexOf = fullFileName.LastIndexOf('/');
+                              if (lastIndexOf != -1)
+                              {
+                                   string newDirectory = fullFileName.Substring(0, lastIndexOf);
+                                   if (!Directory.Exists(Path.Combine(extractionPath, newDirectory)))
+                                   {
+                                        _ = Directory.CreateDirectory(Path.Combine(extractionPath, newDirectory));
+                                   }
+                              }
+
+                              ZipFileExtensions.ExtractToFile(entry, Path.Combine(extractionPath, fullFileName), true);
+                         }
+                    }
+               }
+               catch (Exception)
+               {
+                    result = false;
+               }
+               finally
+               {
+                    archive?.Dispose();
+               }
+
+               return result;
+          }
+
+          public static void CreateShortcut(string shortcutName, string shortcutPath, string targetFileLocation, string description, string shortIcon)
+          {
+
+               string shortcutLocation = Path.Combine(shortcutPath, shortcutName + ".lnk");
+
+               WshShell shell = new();
+               IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutLocation);
+
+               shortcut.Description = description;
+               shortcut.IconLocation = shortIcon;
+               string[] split = targetFileLocation.Split(new char[] { '\\' });
+               string result = string.Join("\\", split.Skip(0).Take(split.Length - 1));
+
+
+               shortcut.WorkingDirectory = result;
+               shortcut.TargetPath = targetFileLocation;
+               shortcut.Save();
+          }
+
+          private void DirectoryCopy(string sourceDirName)
+          {
+               DirectoryInfo dir = new(sourceDirName);
+               string destDirName = Constants.Utility.GetProgramFilesFolder() + "\\CalneRel\\Common";
+
+               if (!dir.Exists)
+               {
+                    throw new DirectoryNotFoundException(
+                         "Source directory does not exist or could not be found: "
+                         + sourceDirName);
+               }
+
+               if (!Directory.Exists(destDirName))
+               {
+                    _ = Directory.CreateDirectory(destDirName);
+               }
+
+               FileInfo[] files = dir.GetFiles();
+               foreach (FileInfo file in files)
+               {
+                    string tempPath = Path.Combine(destDirName, file.Name);
+                    _ = file.CopyTo(tempPath, true);
+               }
+          }
+
+          private void DirectoryCopySystem32(string sourceDirName)
+          {
+               DirectoryInfo dir = new(sourceDirName);
+               string destDirName = Constants.Utility.GetSystem32Directory();
+
+               if (!dir.Exists)
+               {
+                    throw new DirectoryNotFoundException(
+                         "Source directory does not exist or could not be found: "
+                         + sourceDirName);
+               }
+
+               if (!Directory.Exists(destDirName))
+               {
+                    _ = Directory.CreateDirectory(destDirName);
+               }
+
+               FileInfo[] files = dir.GetFiles();
+               foreach (FileInfo file in files)
+               {
+                    string tempPath = Path.Combine(destDirName, file.Name);
+                    _ = file.CopyTo(tempPath, true);
+               }
+          }
+
+          public void InstallService(string executableFilename)
+          {
+              
+               using (AssemblyInstaller installer = new(executableFilename, new string[] { "/LogToConsole=true" }))
+               {
+                    installer.UseNewContext = true;
+                    installer.Install(null);
+                    installer.Commit(null);
+               }
+          }
+     }
+}

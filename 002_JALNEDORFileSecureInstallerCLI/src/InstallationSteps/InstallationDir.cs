@@ -1,0 +1,16 @@
+using System.IO;
+
+namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
+{
+     public static class InstallationDir
+     {
+          public static void Set(string installationDir, bool? isCreateDesktopShortcut, bool? isCreateStartmenuShortcut)
+          {
+               string pFilesPath = Constants.Utility.GetProgramFilesFolder() ?? "";
+               Information.UserPrefs.InstallationFolder = Path.Combine(string.IsNullOrWhiteSpace(installationDir) ? pFilesPath : installationDir, "CalneRel", "FileSecure");
+
+               Information.UserPrefs.IsCreateDesktopShortcut = isCreateDesktopShortcut != false;
+               Information.UserPrefs.IsCreateStartmenuShortcut = isCreateStartmenuShortcut != false;
+          }
+     }
+}
