@@ -40,6 +40,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.Combined
 
             proc.Start();
             proc.BeginOutputReadLine();
+            proc.BeginErrorReadLine();
             proc.WaitForExit();
             proc.WaitForExit();
             proc.Close();

@@ -6,6 +6,7 @@ using System.IO;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Information = JALNEDOR.InGenious.Installer.CLI.InstallationSteps.Information;
 
 namespace JALNEDOR.Combined.Installer.CLI.Combined.CFApps.FileSecure
 {

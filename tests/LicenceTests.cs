@@ -1,0 +1,56 @@
+using Xunit;
+
+namespace Installers.Tests
+{
+    /// <summary>
+    /// Both installers started as a user starts them: the licence server can't be reached, so every
+    /// check refuses; input mistakes stop before the check.
+    /// </summary>
+    public class LicenceTests
+    {
+        public LicenceTests() => Machine.Reset();
+
+        [Theory]
+        [InlineData("JALNEDOR.exe", "-p", "secret")]
+        [InlineData("JALNEDOR.exe", "-c", "ACME1")]
+        [InlineData("installFileSecure.exe", "-p", "secret")]
+        [InlineData("installFileSecure.exe", "-c", "ACME1")]
+        public void LicenceCheckRefuses(string program, string option, string value)
+        {
+            string folder = program == "JALNEDOR.exe" ? Machine.SuiteFolder : Machine.FileSecureFolder;
+            string output = Machine.Run(folder, program, "-u", "someone@example.com", option, value);
+
+            Assert.Contains("Validating user license...", output);
+            Assert.Contains("License not valid", output);
+            Assert.DoesNotContain("Starting install", output);
+        }
+
+        [Theory]
+        [InlineData("Required option 'u, username' is missing.", "-c", "ACME1")]
+        [InlineData("At least one option from group 'cp'", "-u", "someone@example.com")]
+        [InlineData("A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/no/such/config.json")]
+        [InlineData("A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/etc/hostname")]
+        [InlineData("CalneRel account email address cannot be null/whitespace.", "-u", " ", "-c", "ACME1")]
+        [InlineData("Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
+        [InlineData("Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
+        public void SuiteInstallerRefusesInputMistakes(string message, params string[] args)
+        {
+            string output = Machine.Run(Machine.SuiteFolder, "JALNEDOR.exe", args);
+
+            Assert.Contains(message, output);
+            Assert.DoesNotContain("Validating user license...", output);
+        }
+
+        [Theory]
+        [InlineData("CalneRel account email address cannot be null/whitespace.", "-u", " ", "-p", "secret")]
+        [InlineData("Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
+        [InlineData("Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
+        public void FileSecureInstallerRefusesBlankValues(string message, params string[] args)
+        {
+            string output = Machine.Run(Machine.FileSecureFolder, "installFileSecure.exe", args);
+
+            Assert.Contains(message, output);
+            Assert.DoesNotContain("Validating user license...", output);
+        }
+    }
+}
