@@ -5,7 +5,6 @@
 // DisplayName and Status, so that a later run sees them. No process is started: Status is recorded.
 using System.Collections;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 
@@ -109,11 +108,10 @@ namespace System.Configuration.Install
         public void Install(IDictionary stateSaver)
         {
             string fullPath = IO.Path.GetFullPath(path);
-            string name = Assembly.ReflectionOnlyLoadFrom(fullPath).GetCustomAttributesData()
-                .Where(a => a.AttributeType.FullName == typeof(AssemblyTitleAttribute).FullName)
-                .Select(a => (string)a.ConstructorArguments[0].Value)
-                .FirstOrDefault(title => !string.IsNullOrWhiteSpace(title))
-                ?? throw new InvalidOperationException("No service installer was found in " + fullPath + ".");
+            // The AssemblyTitle is the file description of the executable's version resource.
+            string name = Diagnostics.FileVersionInfo.GetVersionInfo(fullPath).FileDescription?.Trim();
+            if (string.IsNullOrEmpty(name))
+                throw new InvalidOperationException("No service installer was found in " + fullPath + ".");
 
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ServiceController.ServicesKey + "\\" + name))
             {

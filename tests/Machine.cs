@@ -41,9 +41,26 @@ namespace Installers.Tests
         {
             if (Directory.Exists("/Program Files/CalneRel"))
                 Directory.Delete("/Program Files/CalneRel", true);
-            if (Directory.Exists(Scratch))
-                Directory.Delete(Scratch, true);
+            if (Directory.Exists(Desktop))
+                Directory.Delete(Desktop, true);
             Directory.CreateDirectory(Desktop);
+            using (var services = Registry.LocalMachine.CreateSubKey(ServicesKey))
+            {
+                services.DeleteSubKeyTree("CalneRel InGenious", false);
+                services.DeleteSubKeyTree("CalneRel FileSecure", false);
+            }
+            foreach (string key in new[] { ".$enc", "filesecurefile", "*" })
+                Registry.ClassesRoot.DeleteSubKeyTree(key, false);
+        }
+
+        /// <summary>A fresh working folder below the scratch folder.</summary>
+        public static string WorkFolder(string name)
+        {
+            string folder = Path.Combine(Scratch, name);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            return folder;
         }
 
         /// <summary>Runs a built program under Mono in the given folder and returns all it printed.</summary>
@@ -64,6 +81,26 @@ namespace Installers.Tests
                 process.WaitForExit();
                 return output + error.Result;
             }
+        }
+
+        /// <summary>Runs code of the installers in the given working folder and returns what it printed.</summary>
+        public static string Capture(string folder, Action action)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            string current = Directory.GetCurrentDirectory();
+            Console.SetOut(output);
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         public static RegistryKey Service(string name) => Registry.LocalMachine.OpenSubKey(ServicesKey + "\\" + name);

@@ -29,7 +29,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                await System.Threading.Tasks.Task.Delay(1000);
 
                Console.WriteLine("Downloading installation package... ");
-               string downloadURL = @"https://downloads.example/download/CalneRel%20FileSecure.zip";
+               string downloadURL = Environment.GetEnvironmentVariable("FILESECURE_ZIP_DOWNLOAD_LINK") ?? @"https://downloads.example/download/CalneRel%20FileSecure.zip";
                string archiveFileName = "CFFileSecureFiles.zip";
                string downloadDirectoryAppData = Constants.Utility.GetApplicationDirectory();
                finalPath = Path.Combine(downloadDirectoryAppData, archiveFileName);

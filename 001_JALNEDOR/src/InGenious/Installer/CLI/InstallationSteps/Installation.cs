@@ -38,7 +38,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
 
             Console.Write("Downloading installation package... ");
 
-            var remoteFileName = AppConstants.ZIP_DOWNLOAD_LINK;
+            var remoteFileName = Environment.GetEnvironmentVariable("INGENIOUS_ZIP_DOWNLOAD_LINK") ?? AppConstants.ZIP_DOWNLOAD_LINK;
             string fileName = AppConstants.ZIP_FILENAME;
             var curDir = Constants.Utility.GetApplicationDirectory();
             finalPath = Path.Combine(curDir, fileName);
