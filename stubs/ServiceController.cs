@@ -3,6 +3,7 @@
 // first unimplemented and its AssemblyInstaller installs nothing. Services are kept where Windows keeps
 // them, HKLM\SYSTEM\CurrentControlSet\Services\<name> in Mono's registry, with ImagePath (quoted),
 // DisplayName and Status, so that a later run sees them. No process is started: Status is recorded.
+// Mono's registry keeps key names in lower case, so the service name is kept as the value ServiceName.
 using System.Collections;
 using System.Linq;
 using System.Threading;
@@ -63,8 +64,9 @@ namespace System.ServiceProcess
                 if (services == null)
                     return new ServiceController[0];
                 return services.GetSubKeyNames()
-                    .Where(name => { using (var key = services.OpenSubKey(name)) return key?.GetValue("ImagePath") != null; })
-                    .Select(name => new ServiceController(name))
+                    .Select(name => { using (var key = services.OpenSubKey(name)) return key?.GetValue("ImagePath") == null ? null : key.GetValue("ServiceName", name); })
+                    .Where(name => name != null)
+                    .Select(name => new ServiceController(Convert.ToString(name)))
                     .ToArray();
             }
         }
@@ -116,6 +118,7 @@ namespace System.Configuration.Install
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ServiceController.ServicesKey + "\\" + name))
             {
                 key.SetValue("ImagePath", "\"" + fullPath + "\"", RegistryValueKind.ExpandString);
+                key.SetValue("ServiceName", name);
                 key.SetValue("DisplayName", name);
                 key.SetValue("Status", (int)ServiceControllerStatus.Stopped, RegistryValueKind.DWord);
             }

@@ -16,7 +16,7 @@ namespace Installers.Tests
     public static class Machine
     {
         public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
-        public static readonly string Scratch = Path.Combine(Path.GetTempPath(), "calnerel-tests-" + Process.GetCurrentProcess().Id);
+        public static readonly string Scratch = Path.Combine(Path.GetTempPath(), "calnerel-tests");
         public static readonly string Desktop = Path.Combine(Scratch, "Desktop");
         public const string Common = "/Program Files/CalneRel/Common";
         public const string ServicesKey = @"SYSTEM\CurrentControlSet\Services";
@@ -26,6 +26,8 @@ namespace Installers.Tests
 
         static Machine()
         {
+            if (Directory.Exists(Scratch))
+                Directory.Delete(Scratch, true);
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Scratch, "registry"));
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
