@@ -36,5 +36,18 @@ namespace Installers.Tests
             // A later start finds Enterprise 360 and takes only the uninstall options.
             Assert.Contains("Uninstalls CalneRel Applications without prompting user.", Machine.Run(Machine.SuiteFolder, "JALNEDOR.exe", "--help"));
         }
+
+        [Fact]
+        public void ChildErrorsAreRelayedAndFailTheRun()
+        {
+            var relayed = new System.Collections.Generic.List<string>();
+            var helper = new IG.Combined.ProcessHelper();
+            helper.ProgressChanged += message => { lock (relayed) relayed.Add(message); };
+
+            bool result = helper.ExecuteAsAdmin(Path.Combine(Machine.FileSecureFolder, "installFileSecure.exe"), "-u someone@example.com");
+
+            Assert.False(result);
+            Assert.Contains(relayed, line => line.Contains("At least one option from group 'cp'"));
+        }
     }
 }
