@@ -26,28 +26,20 @@ namespace Installers.Tests
         }
 
         [Theory]
-        [InlineData("Required option 'u, username' is missing.", "-c", "ACME1")]
-        [InlineData("At least one option from group 'cp'", "-u", "someone@example.com")]
-        [InlineData("A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/no/such/config.json")]
-        [InlineData("A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/etc/hostname")]
-        [InlineData("CalneRel account email address cannot be null/whitespace.", "-u", " ", "-c", "ACME1")]
-        [InlineData("Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
-        [InlineData("Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
-        public void SuiteInstallerRefusesInputMistakes(string message, params string[] args)
+        [InlineData("JALNEDOR.exe", "Required option 'u, username' is missing.", "-c", "ACME1")]
+        [InlineData("JALNEDOR.exe", "At least one option from group 'cp'", "-u", "someone@example.com")]
+        [InlineData("JALNEDOR.exe", "A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/no/such/config.json")]
+        [InlineData("JALNEDOR.exe", "A valid config.json file is required.", "-u", "a@b", "-c", "ACME1", "-f", "/etc/hostname")]
+        [InlineData("JALNEDOR.exe", "CalneRel account email address cannot be null/whitespace.", "-u", " ", "-c", "ACME1")]
+        [InlineData("JALNEDOR.exe", "Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
+        [InlineData("JALNEDOR.exe", "Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
+        [InlineData("installFileSecure.exe", "CalneRel account email address cannot be null/whitespace.", "-u", " ", "-p", "secret")]
+        [InlineData("installFileSecure.exe", "Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
+        [InlineData("installFileSecure.exe", "Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
+        public void InputMistakesStopBeforeTheLicenceCheck(string program, string message, params string[] args)
         {
-            string output = Machine.Run(Machine.SuiteFolder, "JALNEDOR.exe", args);
-
-            Assert.Contains(message, output);
-            Assert.DoesNotContain("Validating user license...", output);
-        }
-
-        [Theory]
-        [InlineData("CalneRel account email address cannot be null/whitespace.", "-u", " ", "-p", "secret")]
-        [InlineData("Company ID cannot be null/whitespace.", "-u", "a@b", "-c", " ")]
-        [InlineData("Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
-        public void FileSecureInstallerRefusesBlankValues(string message, params string[] args)
-        {
-            string output = Machine.Run(Machine.FileSecureFolder, "installFileSecure.exe", args);
+            string folder = program == "JALNEDOR.exe" ? Machine.SuiteFolder : Machine.FileSecureFolder;
+            string output = Machine.Run(folder, program, args);
 
             Assert.Contains(message, output);
             Assert.DoesNotContain("Validating user license...", output);
