@@ -17,8 +17,7 @@ namespace Installers.Tests
         [InlineData("installFileSecure.exe", "-c", "ACME1")]
         public void LicenceCheckRefuses(string program, string option, string value)
         {
-            string folder = program == "JALNEDOR.exe" ? Machine.SuiteFolder : Machine.FileSecureFolder;
-            string output = Machine.Run(folder, program, "-u", "someone@example.com", option, value);
+            string output = Machine.Run(Machine.FolderOf(program), program, "-u", "someone@example.com", option, value);
 
             Assert.Contains("Validating user license...", output);
             Assert.Contains("License not valid", output);
@@ -38,8 +37,7 @@ namespace Installers.Tests
         [InlineData("installFileSecure.exe", "Password cannot be null/whitespace.", "-u", "a@b", "-p", " ")]
         public void InputMistakesStopBeforeTheLicenceCheck(string program, string message, params string[] args)
         {
-            string folder = program == "JALNEDOR.exe" ? Machine.SuiteFolder : Machine.FileSecureFolder;
-            string output = Machine.Run(folder, program, args);
+            string output = Machine.Run(Machine.FolderOf(program), program, args);
 
             Assert.Contains(message, output);
             Assert.DoesNotContain("Validating user license...", output);

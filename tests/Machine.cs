@@ -24,6 +24,9 @@ namespace Installers.Tests
         public static readonly string SuiteFolder = Path.Combine(Root, "001_JALNEDOR", "bin", Configuration, "net48");
         public static readonly string FileSecureFolder = Path.Combine(Root, "002_JALNEDORFileSecureInstallerCLI", "bin", Configuration, "net48");
 
+        /// <summary>The build folder of JALNEDOR.exe or installFileSecure.exe.</summary>
+        public static string FolderOf(string program) => program == "JALNEDOR.exe" ? SuiteFolder : FileSecureFolder;
+
         static Machine()
         {
             if (Directory.Exists(Scratch))
