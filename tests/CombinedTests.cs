@@ -9,9 +9,11 @@ namespace Installers.Tests
     /// After InGenious, the suite installer runs the Enterprise 360 and FileSecure installers from
     /// Combined\CFApps below its folder and relays what they print.
     /// </summary>
-    public class CombinedTests
+    public class CombinedTests : System.IDisposable
     {
         public CombinedTests() => Machine.Reset();
+
+        public void Dispose() => Machine.Reset();
 
         [Fact]
         public void RunsEnterprise360AndFileSecureInstallersWithEachValueAsOneArgument()

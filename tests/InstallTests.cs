@@ -13,9 +13,11 @@ namespace Installers.Tests
     /// Installs from behind the licence check: the tests set what a passed check sets, then call what
     /// Main calls next.
     /// </summary>
-    public class InstallTests
+    public class InstallTests : System.IDisposable
     {
         public InstallTests() => Machine.Reset();
+
+        public void Dispose() => Machine.Reset();
 
         [Fact]
         public void InstallsInGeniousFromTheDownload()

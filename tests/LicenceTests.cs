@@ -6,9 +6,11 @@ namespace Installers.Tests
     /// Both installers started as a user starts them: the licence server can't be reached, so every
     /// check refuses; input mistakes stop before the check.
     /// </summary>
-    public class LicenceTests
+    public class LicenceTests : System.IDisposable
     {
         public LicenceTests() => Machine.Reset();
+
+        public void Dispose() => Machine.Reset();
 
         [Theory]
         [InlineData("JALNEDOR.exe", "-p", "secret")]

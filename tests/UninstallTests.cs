@@ -11,7 +11,7 @@ namespace Installers.Tests
     /// <summary>
     /// Each installer, started after an install as a user starts it, removes what it finds.
     /// </summary>
-    public class UninstallTests
+    public class UninstallTests : System.IDisposable
     {
         private readonly string work;
 
@@ -20,6 +20,8 @@ namespace Installers.Tests
             Machine.Reset();
             work = Machine.WorkFolder("uninstall");
         }
+
+        public void Dispose() => Machine.Reset();
 
         private void InstallInGenious()
         {
