@@ -22,7 +22,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         internal const string ServicesKey = @"SYSTEM\CurrentControlSet\Services";
 
@@ -55,6 +55,11 @@ namespace System.ServiceProcess
         {
             while (Status != desiredStatus)
                 Thread.Sleep(250);
+        }
+
+        /// <summary>The stand-in holds no handle of the service control manager.</summary>
+        public void Dispose()
+        {
         }
 
         public static ServiceController[] GetServices()

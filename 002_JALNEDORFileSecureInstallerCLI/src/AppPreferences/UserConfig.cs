@@ -22,7 +22,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.AppPreferences
                 throw new InvalidDataException("A valid config.json file path is required.");
             }
 
-            Config = JsonHelper.ReadObjectFromFile<Config>(configFilePath);
+            Config = JsonHelper.ReadObjectFromFile<Config>(configFilePath) ?? throw new InvalidDataException("A valid config.json file path is required.");
 
 
             //Clear credential information that is not required for the File Secure Service

@@ -43,9 +43,9 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                {
                     _downloadProgress = new ProgressBar();
                     using WebClient client = new();
-                    client.DownloadFileAsync(new Uri(downloadURL), finalPath);
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(Client_DownloadFileCompleted);
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Client_DownloadProgressChanged);
+                    client.DownloadFileAsync(new Uri(downloadURL), finalPath);
                }
           }
 
@@ -61,6 +61,14 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                {
                     _downloadProgress.Dispose();
                     Console.WriteLine();
+               }
+
+               /* A failed or cancelled download stops the install. Its partial file is deleted, or the
+                  next run would take it as downloaded. */
+               if (p2 is AsyncCompletedEventArgs download && (download.Error != null || download.Cancelled))
+               {
+                    File.Delete(finalPath);
+                    throw download.Error ?? new OperationCanceledException("The download was cancelled.");
                }
 
                try
@@ -87,7 +95,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                     Console.WriteLine("Creating application shortcuts...");
 
                     InstallService(programFilesFolder + "\\JALNEDOR.FileSecure.App.exe");
-                    ServiceController serv = new("CalneRel FileSecure");
+                    using ServiceController serv = new("CalneRel FileSecure");
 
                     serv.Start();
 
@@ -131,15 +139,23 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                classesKey.Close();
 
                Microsoft.Win32.RegistryKey str = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
-               Microsoft.Win32.RegistryKey command = str.CreateSubKey("shell", true).CreateSubKey("open").CreateSubKey("command");
+               Microsoft.Win32.RegistryKey shell = str.CreateSubKey("shell", true);
+               Microsoft.Win32.RegistryKey open = shell.CreateSubKey("open");
+               Microsoft.Win32.RegistryKey command = open.CreateSubKey("command");
                command.SetValue("", string.Format("\"{0}\" \"%1\" \"1\"", decryptPath));
                command.Close();
+               open.Close();
+               shell.Close();
                str.Close();
 
                Microsoft.Win32.RegistryKey shellKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
-               Microsoft.Win32.RegistryKey decryptCommand = shellKey.CreateSubKey("shell", true).CreateSubKey("Decrypt with FileSecure", true).CreateSubKey("command", true);
+               Microsoft.Win32.RegistryKey decryptShell = shellKey.CreateSubKey("shell", true);
+               Microsoft.Win32.RegistryKey decryptMenu = decryptShell.CreateSubKey("Decrypt with FileSecure", true);
+               Microsoft.Win32.RegistryKey decryptCommand = decryptMenu.CreateSubKey("command", true);
                decryptCommand.SetValue("", string.Format("\"{0}\" \"%1\" \"0\"", decryptPath));
                decryptCommand.Close();
+               decryptMenu.Close();
+               decryptShell.Close();
                shellKey.Close();
 
                /* Application icon */
@@ -150,16 +166,26 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                iconKey.Close();
 
 
-               Microsoft.Win32.RegistryKey Contextkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("*", true).OpenSubKey("shell", true);
-               Microsoft.Win32.RegistryKey cont_command = Contextkey.CreateSubKey("Encrypt with FileSecure", true).CreateSubKey("command", true);
+               Microsoft.Win32.RegistryKey starKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("*", true);
+               Microsoft.Win32.RegistryKey Contextkey = starKey.OpenSubKey("shell", true);
+               Microsoft.Win32.RegistryKey menuKey = Contextkey.CreateSubKey("Encrypt with FileSecure", true);
+               Microsoft.Win32.RegistryKey cont_command = menuKey.CreateSubKey("command", true);
                cont_command.SetValue("", string.Format("\"{0}\" \"%1\"", encryptPath));
+               cont_command.Close();
+               menuKey.Close();
                Contextkey.Close();
+               starKey.Close();
           }
 
           private static void ExtractProgramFiles(string sourceArchiveFileName, string destinationDirectoryName)
           {
-               ExtractZip(sourceArchiveFileName, destinationDirectoryName);
+               /* A damaged archive is deleted too, so that the next run downloads it again. */
+               bool isExtracted = ExtractZip(sourceArchiveFileName, destinationDirectoryName);
                File.Delete(sourceArchiveFileName);
+               if (!isExtracted)
+               {
+                    throw new InvalidDataException("The installation files could not be extracted from " + sourceArchiveFileName);
+               }
           }
 
           public static bool ExtractZip(string archivePath, string extractionPath)
@@ -194,8 +220,9 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                          }
                     }
                }
-               catch (Exception)
+               catch (Exception ex)
                {
+                    Console.WriteLine("Error extracting files: " + ex.Message);
                     result = false;
                }
                finally

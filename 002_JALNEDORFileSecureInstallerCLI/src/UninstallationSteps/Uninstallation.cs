@@ -27,7 +27,11 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
 
                await Task.Delay(1000);
                Console.WriteLine("Removing installation files...");
-               EmptyDirectory(Directory.GetParent(servicePath).FullName);
+               /* An empty service path names no folder, so no files are removed and the uninstall goes on */
+               if (!string.IsNullOrEmpty(servicePath))
+               {
+                    EmptyDirectory(Directory.GetParent(servicePath).FullName);
+               }
 
                await Task.Delay(1000);
                Console.WriteLine("Unregistring application files...");
@@ -62,8 +66,15 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
           {
                foreach (Process p in processes)
                {
-                    p.Kill();
-                    p.WaitForExit();
+                    /* A process that has exited since it was listed is passed over */
+                    try
+                    {
+                         p.Kill();
+                         p.WaitForExit();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                }
           }
 
@@ -73,17 +84,21 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
                var key = Registry.ClassesRoot;
                key.DeleteSubKeyTree(".$enc", false);
 
-               /* Context menu entry */
-               key.OpenSubKey("*", true).OpenSubKey("shell", true).DeleteSubKeyTree("Encrypt with FileSecure");
+               /* Context menu entry, which an earlier uninstall may have removed */
+               key.OpenSubKey("*", true)?.OpenSubKey("shell", true)?.DeleteSubKeyTree("Encrypt with FileSecure", false);
 
                /* Encrypted file handler */
                key.DeleteSubKeyTree("filesecurefile", false);
                key.Close();
 
                /* Service registry */
-               RegistryKey services = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true).OpenSubKey(@"CurrentControlSet", true).OpenSubKey(@"Services", true);
+               RegistryKey system = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true);
+               RegistryKey controlSet = system.OpenSubKey(@"CurrentControlSet", true);
+               RegistryKey services = controlSet.OpenSubKey(@"Services", true);
                services.DeleteSubKeyTree("CalneRel FileSecure", false);
                services.Close();
+               controlSet.Close();
+               system.Close();
           }
 
           public static void UninstallationFailed(Exception ex)
@@ -99,12 +114,16 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
           /* Find service path from the registry */
           public static string FindServicePath()
           {
-               RegistryKey services = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true).OpenSubKey(@"CurrentControlSet", true).OpenSubKey(@"Services", true);
+               RegistryKey system = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true);
+               RegistryKey controlSet = system.OpenSubKey(@"CurrentControlSet", true);
+               RegistryKey services = controlSet.OpenSubKey(@"Services", true);
                RegistryKey service = services?.OpenSubKey("CalneRel FileSecure", true);
                string path = Convert.ToString(service?.GetValue("ImagePath"));
                service?.Close();
 
                services?.Close();
+               controlSet.Close();
+               system.Close();
 
                string programPath = string.Empty;
                try
@@ -154,7 +173,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
           {
                try
                {
-                    ServiceController service = new("CalneRel FileSecure");
+                    using ServiceController service = new("CalneRel FileSecure");
                     if (service.Status == ServiceControllerStatus.Running)
                     {
                          service.Stop();

@@ -33,7 +33,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Utility
                          CreateNoWindow = true,
                          Verb = "runas"
                     };
-                    Process proc = new()
+                    using Process proc = new()
                     {
                          StartInfo = procStartInfo
                     };
@@ -41,6 +41,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Utility
 
                     // Get the output into a string
                     Console.WriteLine(proc.StandardOutput.ReadToEnd());
+                    proc.WaitForExit();
                }
                catch (Exception ex)
                {

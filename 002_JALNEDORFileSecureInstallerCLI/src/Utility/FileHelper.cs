@@ -12,8 +12,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Utility
 
                try
                {
-                    byte[] filecontent = File.ReadAllBytes(filepath);
-                    result = Encoding.UTF8.GetString(filecontent);
+                    result = File.ReadAllText(filepath, Encoding.UTF8);
                }
                catch (Exception ex)
                {

@@ -33,8 +33,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Utility
                try
                {
                     string content = JsonConvert.SerializeObject(contentObject);
-                    _ = FileHelper.WriteFile(filepath, content);
-                    isWritten = true;
+                    isWritten = FileHelper.WriteFile(filepath, content);
                }
                catch (Exception ex)
                {

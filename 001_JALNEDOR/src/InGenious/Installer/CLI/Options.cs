@@ -111,11 +111,16 @@ namespace JALNEDOR.InGenious.Installer.CLI
                 .WithParsed(options =>
                 {
                     // The ini file is optional: a missing path or another extension is ignored
-                    // without a message.
+                    // without a message. One that can't be loaded stops the run, as its settings
+                    // would be saved over the installed ones.
                     if (System.IO.File.Exists(options.InGeneniousConfgFile) && 
                     Path.GetExtension(options.InGeneniousConfgFile).Equals(".ini", StringComparison.OrdinalIgnoreCase))
                     {
-                        AppPreferences.UserPrefs.LoadUserPrefs(options.InGeneniousConfgFile);
+                        if (!AppPreferences.UserPrefs.LoadUserPrefs(options.InGeneniousConfgFile))
+                        {
+                            DisplayError("A valid config.ini file is required.");
+                            return;
+                        }
                     }
 
 

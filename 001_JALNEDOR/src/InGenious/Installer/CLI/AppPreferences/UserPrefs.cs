@@ -83,6 +83,8 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
             }
             catch (Exception ex)
             {
+                Console.WriteLine("Couldn't load User Preferences from " + settingsFilePath + ": " + ex.Message);
+                result = false;
             }
 
             return result;
@@ -128,6 +130,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
                 if(!IniHelper.WriteToFile(SettingsFilePath, data))
                 {
                     Console.WriteLine("Couldn't save User Preferences in config.ini");
+                    result = false;
                 }
             }
             catch (Exception ex)

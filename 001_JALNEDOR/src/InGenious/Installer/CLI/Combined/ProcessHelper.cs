@@ -34,8 +34,10 @@ namespace JALNEDOR.InGenious.Installer.CLI.Combined
             proc.ErrorDataReceived += (sender, e) =>
             {
                 if (!string.IsNullOrEmpty(e.Data))
+                {
                     UpdateProgress(e.Data);
-                result = false;
+                    result = false;
+                }
             };
 
             proc.Start();

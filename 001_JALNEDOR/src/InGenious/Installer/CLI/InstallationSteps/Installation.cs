@@ -53,9 +53,9 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                 _downloadProgress = new ProgressBar();
                 using (var client = new WebClient())
                 {
-                    client.DownloadFileAsync(new Uri(remoteFileName), finalPath);
                     client.DownloadFileCompleted += Client_DownloadFileCompleted;
                     client.DownloadProgressChanged += Client_DownloadProgressChanged;
+                    client.DownloadFileAsync(new Uri(remoteFileName), finalPath);
                 }
             }
         }
@@ -71,6 +71,14 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
             {
                 _downloadProgress.Dispose();
                 Console.WriteLine();
+            }
+
+            // A failed or cancelled download stops the install. Its partial file is deleted, or the
+            // next run would take it as downloaded.
+            if (p2 is System.ComponentModel.AsyncCompletedEventArgs download && (download.Error != null || download.Cancelled))
+            {
+                File.Delete(finalPath);
+                throw download.Error ?? new OperationCanceledException("The download was cancelled.");
             }
 
             try
@@ -97,7 +105,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                 //CreateShortcut dektop and Start folder
                 Console.WriteLine("Creating application shortcuts...");
                 InstallService(programFilesFolder + "\\InGenious Service\\CalneRel InGenious.exe");
-                ServiceController sc = new ServiceController("CalneRel InGenious");
+                using ServiceController sc = new ServiceController("CalneRel InGenious");
                 sc.Start();
                 if (UserPrefs.IsCreateStartmenuShortcut)
                 {
@@ -192,8 +200,13 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
 
         private static void ExtractProgramFiles(string sourceArchiveFileName, string destinationDirectoryName)
         {
-            ExtractZip(sourceArchiveFileName, destinationDirectoryName);
+            // A damaged archive is deleted too, so that the next run downloads it again.
+            bool isExtracted = ExtractZip(sourceArchiveFileName, destinationDirectoryName);
             File.Delete(sourceArchiveFileName);
+            if (!isExtracted)
+            {
+                throw new InvalidDataException("The installation files could not be extracted from " + sourceArchiveFileName);
+            }
         }
 
         public static bool ExtractZip(string archivePath, string extractionPath)
@@ -226,8 +239,9 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Console.WriteLine("Error extracting files: " + ex.Message);
                 success = false;
             }
             finally

@@ -42,9 +42,12 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             ///Step 2: Remove files from installation directory.
             Console.WriteLine("Removing installation files...");
             // Deletes the folder two levels above the service executable:
-            // C:\Apps\CalneRel\Service\svc.exe removes C:\Apps\CalneRel. An empty service path makes
-            // GetParent throw here.
-            EmptyDirectory(Directory.GetParent(Directory.GetParent(servicePath).FullName).FullName);
+            // C:\Apps\CalneRel\Service\svc.exe removes C:\Apps\CalneRel. An empty service path names
+            // no folder, so no files are removed and the uninstall goes on.
+            if (!string.IsNullOrEmpty(servicePath))
+            {
+                EmptyDirectory(Directory.GetParent(Directory.GetParent(servicePath).FullName).FullName);
+            }
 
             ///Step 3: Unregister application.
             await Task.Delay(1000);
@@ -101,10 +104,16 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             // kill each process and wait until it has exited.
             foreach (Process proc in processes)
             {
-                // Kill throws if a process has already exited, and the exception reaches the
-                // caller. WaitForExit has no timeout.
-                proc.Kill();
-                proc.WaitForExit();
+                // A process that has exited since it was listed is passed over. WaitForExit has no
+                // timeout.
+                try
+                {
+                    proc.Kill();
+                    proc.WaitForExit();
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
 
         }
@@ -160,10 +169,12 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             RegistryKey services = controlSet.OpenSubKey("Services", true);
             RegistryKey calneRelService = services.OpenSubKey("CalneRel InGenious", true);
 
-            // Convert.ToString turns a missing value into an empty string.
-            string servicePath = Convert.ToString(calneRelService.GetValue("ImagePath"));
-            calneRelService.Close();
+            // Convert.ToString turns a missing key or value into an empty string.
+            string servicePath = Convert.ToString(calneRelService?.GetValue("ImagePath"));
+            calneRelService?.Close();
             services.Close();
+            controlSet.Close();
+            system.Close();
 
             ///Handling case if service is exist, but in some how path was removed manually from registry.
             string path = string.Empty;
@@ -240,7 +251,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             {
                 // If the service does not exist, reading Status throws and the catch still runs sc
                 // delete.
-                ServiceController sc = new ServiceController("CalneRel InGenious");
+                using ServiceController sc = new ServiceController("CalneRel InGenious");
                 if (sc.Status == ServiceControllerStatus.Running)
                 {
                     sc.Stop();
@@ -274,12 +285,13 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
                 procStartInfo.UseShellExecute = false;
                 procStartInfo.CreateNoWindow = true;
                 procStartInfo.Verb = "runas";
-                var proc = new Process { StartInfo = procStartInfo };
+                using var proc = new Process { StartInfo = procStartInfo };
                 proc.Start();
 
                 // Reading output to the end blocks until cmd closes it, which makes the call
                 // synchronous.
                 Console.WriteLine(proc.StandardOutput.ReadToEnd());
+                proc.WaitForExit();
             }
             catch (Exception ex)
             {

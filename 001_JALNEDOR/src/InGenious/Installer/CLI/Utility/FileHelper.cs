@@ -21,8 +21,8 @@ namespace JALNEDOR.InGenious.Installer.CLI.Utility
             string fileContent = string.Empty;
             try
             {
-                // A UTF-8 byte order mark is kept as a leading U+FEFF character.
-                fileContent = Encoding.UTF8.GetString(File.ReadAllBytes(filepath));
+                // A byte order mark is read as such and not kept in the text.
+                fileContent = File.ReadAllText(filepath, Encoding.UTF8);
             }
             catch (Exception ex)
             {

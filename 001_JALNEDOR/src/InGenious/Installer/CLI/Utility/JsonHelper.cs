@@ -33,8 +33,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.Utility
             try
             {
                 string jsonString = JsonConvert.SerializeObject(contentObject);
-                FileHelper.WriteFile(filepath, jsonString);
-                isSuccessful = true;
+                isSuccessful = FileHelper.WriteFile(filepath, jsonString);
             }
             catch(Exception ex)
             {
