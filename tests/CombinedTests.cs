@@ -50,6 +50,8 @@ namespace Installers.Tests
 
             Assert.False(result);
             Assert.Contains(relayed, line => line.Contains("At least one option from group 'cp'"));
+            // A child that writes nothing to its error stream succeeds.
+            Assert.True(helper.ExecuteAsAdmin(Path.Combine(Machine.FileSecureFolder, "installFileSecure.exe"), "-u someone@example.com -c ACME1"));
         }
     }
 }

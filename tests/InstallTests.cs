@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -49,6 +52,79 @@ namespace Installers.Tests
             Assert.Contains(target, File.ReadAllText(Path.Combine(Machine.Desktop, "CalneRel InGenious.lnk")));
             Assert.Contains(target, File.ReadAllText(Path.Combine(work, "CalneRel InGenious.lnk")));
             Assert.EndsWith("Running initial health check...\nInGenious installed Successfully\n", output);
+        }
+
+        [Fact]
+        public void AFailedDownloadStopsTheInstall()
+        {
+            string work = Machine.WorkFolder("failed-download");
+            string missing = new Uri(Path.Combine(work, "missing.zip")).AbsoluteUri;
+            Environment.SetEnvironmentVariable("INGENIOUS_ZIP_DOWNLOAD_LINK", missing);
+            Environment.SetEnvironmentVariable("FILESECURE_ZIP_DOWNLOAD_LINK", missing);
+            IG.InstallationSteps.InstallationDir.Set(Path.Combine(work, "apps"), true, true);
+            FS.InstallationSteps.InstallationDir.Set(Path.Combine(work, "apps"), true, true);
+
+            string output = Machine.Capture(work, () =>
+            {
+                Assert.IsType<WebException>(Callbacks.Run(() => new IG.InstallationSteps.Installation(new AutoResetEvent(false)).PerformInstall()));
+                Assert.IsType<WebException>(Callbacks.Run(() => new FS.InstallationSteps.Installation(new AutoResetEvent(false)).PerformInstall()));
+            });
+
+            Assert.DoesNotContain("Extracting installation files...", output);
+            Assert.False(File.Exists(Path.Combine(work, "CFInGeniousFiles.zip")));
+            Assert.False(File.Exists(Path.Combine(work, "CFFileSecureFiles.zip")));
+        }
+
+        /// <summary>
+        /// Runs what the installers post to the synchronization context, a download's completion
+        /// among it, on the test's thread, and returns the first exception it throws.
+        /// </summary>
+        private sealed class Callbacks : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state) => posted.Add(() => callback(state));
+
+            public static Exception Run(Action start)
+            {
+                var callbacks = new Callbacks();
+                var previous = Current;
+                SetSynchronizationContext(callbacks);
+                try
+                {
+                    return Record.Exception(() =>
+                    {
+                        start();
+                        while (callbacks.posted.TryTake(out Action callback, TimeSpan.FromMinutes(1)))
+                            callback();
+                    });
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+        }
+
+        [Fact]
+        public void ADamagedPackageStopsTheInstall()
+        {
+            string work = Machine.WorkFolder("damaged");
+            string ingenious = Path.Combine(work, "CFInGeniousFiles.zip");
+            string filesecure = Path.Combine(work, "CFFileSecureFiles.zip");
+            Packages.InGenious(ingenious);
+            Packages.FileSecure(filesecure);
+            Packages.DamageLastEntry(ingenious);
+            Packages.DamageLastEntry(filesecure);
+
+            Assert.Throws<InvalidDataException>(() => Machine.Capture(work, () => InstallInGenious(Path.Combine(work, "apps"))));
+            Assert.Throws<InvalidDataException>(() => Machine.Capture(work, () => InstallFileSecure(Path.Combine(work, "apps"))));
+
+            Assert.False(Directory.Exists(Machine.Common));
+            Assert.Null(Machine.Service("CalneRel InGenious"));
+            Assert.Null(Machine.Service("CalneRel FileSecure"));
+            Assert.False(File.Exists(ingenious));
+            Assert.False(File.Exists(filesecure));
         }
 
         internal static void InstallInGenious(string folder, string prefs = null)
@@ -141,8 +217,9 @@ namespace Installers.Tests
         public void UserValidationReadsAnExistingUserFromCommonConfig()
         {
             Directory.CreateDirectory(Machine.Common);
+            // Written with a byte order mark, as some editors do.
             File.WriteAllText(Path.Combine(Machine.Common, "config.json"),
-                "{\"Username\":\"old@example.com\",\"Password\":\"HASH\",\"CompanyId\":\"ACME9\",\"EncryptionKey\":\"K9\"}");
+                "{\"Username\":\"old@example.com\",\"Password\":\"HASH\",\"CompanyId\":\"ACME9\",\"EncryptionKey\":\"K9\"}", new UTF8Encoding(true));
 
             new IG.InstallationSteps.UserValidation();
             new FS.InstallationSteps.UserValidation();

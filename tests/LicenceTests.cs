@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Installers.Tests
@@ -42,6 +43,18 @@ namespace Installers.Tests
             string output = Machine.Run(Machine.FolderOf(program), program, args);
 
             Assert.Contains(message, output);
+            Assert.DoesNotContain("Validating user license...", output);
+        }
+
+        [Fact]
+        public void AnInGeniousConfigIniThatCantBeLoadedStopsBeforeTheLicenceCheck()
+        {
+            string ini = Path.Combine(Machine.WorkFolder("prefs"), "config.ini");
+            File.WriteAllText(ini, "[DATA]\n[SETTINGS]\nSCHEDULED_SCAN=yes\n[MALWARE]\n");
+
+            string output = Machine.Run(Machine.SuiteFolder, "JALNEDOR.exe", "-u", "a@b", "-c", "ACME1", "-i", ini);
+
+            Assert.Contains("A valid config.ini file is required.", output);
             Assert.DoesNotContain("Validating user license...", output);
         }
     }

@@ -30,6 +30,20 @@ namespace Installers.Tests
             "lock-128.ico", "icon",
             "logo.ico", "icon");
 
+        /// <summary>
+        /// Damages a package: its last entry is marked as compressed with BZip2, which the installers
+        /// can't read, so that the entries before it extract and it does not.
+        /// </summary>
+        public static void DamageLastEntry(string zipPath)
+        {
+            byte[] zip = File.ReadAllBytes(zipPath);
+            int entry = zip.Length - 4;
+            while (BitConverter.ToUInt32(zip, entry) != 0x02014b50)
+                entry--;
+            zip[entry + 10] = 12;
+            File.WriteAllBytes(zipPath, zip);
+        }
+
         private static void Build(string zipPath, string serviceEntry, string serviceTitle, params string[] files)
         {
             string serviceFolder = Path.Combine(Path.GetDirectoryName(zipPath), "service-" + Guid.NewGuid());

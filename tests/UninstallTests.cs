@@ -38,10 +38,6 @@ namespace Installers.Tests
             Packages.FileSecure(Path.Combine(Machine.FileSecureFolder, "CFFileSecureFiles.zip"));
             Registry.ClassesRoot.CreateSubKey(@"*\shell").Close();
             Machine.Capture(Machine.FileSecureFolder, () => InstallTests.InstallFileSecure(Path.Combine(work, "apps")));
-            // The install leaves the context-menu keys open; Mono writes an open key only when it is
-            // closed or the process ends, as the installer's own process would.
-            foreach (string key in new[] { @"*\shell\Encrypt with FileSecure\command", @"*\shell\Encrypt with FileSecure", @"*\shell", "*" })
-                Registry.ClassesRoot.OpenSubKey(key, true).Close();
         }
 
         [Fact]
@@ -120,8 +116,35 @@ namespace Installers.Tests
         }
 
         [Fact]
-        public void FindServicePathStripsTheQuotesOfImagePath()
+        public void UninstallGoesOnWithoutAServicePathOrAContextMenuEntry()
         {
+            using (var services = Registry.LocalMachine.CreateSubKey(Machine.ServicesKey))
+            {
+                foreach (string name in new[] { "CalneRel InGenious", "CalneRel FileSecure" })
+                {
+                    using (var service = services.CreateSubKey(name))
+                    {
+                        service.SetValue("ImagePath", "");
+                        service.SetValue("ServiceName", name);
+                    }
+                }
+            }
+
+            string output = Machine.Run(Machine.SuiteFolder, "JALNEDOR.exe", "-f");
+
+            Assert.Contains("CalneRel InGenious is uninstalled successfully", output);
+            Assert.Contains("CalneRel File Secure is uninstalled successfully", output);
+            Assert.Null(Machine.Service("CalneRel InGenious"));
+            Assert.Null(Machine.Service("CalneRel FileSecure"));
+        }
+
+        [Fact]
+        public void FindServicePathStripsTheQuotesOfImagePathOrFindsNone()
+        {
+            // Without the service's key, as after an earlier uninstall, there is no path.
+            Assert.Equal("", IG.UninstallationSteps.Uninstallation.FindServicePath());
+            Assert.Equal("", FS.UninstallationSteps.Uninstallation.FindServicePath());
+
             using (var services = Registry.LocalMachine.CreateSubKey(Machine.ServicesKey))
             {
                 using (var service = services.CreateSubKey("CalneRel InGenious"))
