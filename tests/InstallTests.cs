@@ -55,22 +55,35 @@ namespace Installers.Tests
         }
 
         [Fact]
-        public void AFailedDownloadStopsTheInstall()
+        public void AFailedDownloadOrADamagedPackageStopsTheInstall()
         {
-            string work = Machine.WorkFolder("failed-download");
-            string missing = new Uri(Path.Combine(work, "missing.zip")).AbsoluteUri;
-            Environment.SetEnvironmentVariable("INGENIOUS_ZIP_DOWNLOAD_LINK", missing);
-            Environment.SetEnvironmentVariable("FILESECURE_ZIP_DOWNLOAD_LINK", missing);
+            string work = Machine.WorkFolder("failed-install");
+            string damaged = Machine.WorkFolder("damaged-packages");
+            Packages.InGenious(Path.Combine(damaged, "CFInGeniousFiles.zip"));
+            Packages.FileSecure(Path.Combine(damaged, "CFFileSecureFiles.zip"));
+            Packages.DamageLastEntry(Path.Combine(damaged, "CFInGeniousFiles.zip"));
+            Packages.DamageLastEntry(Path.Combine(damaged, "CFFileSecureFiles.zip"));
             IG.InstallationSteps.InstallationDir.Set(Path.Combine(work, "apps"), true, true);
             FS.InstallationSteps.InstallationDir.Set(Path.Combine(work, "apps"), true, true);
+            var done = new AutoResetEvent(false);
 
-            string output = Machine.Capture(work, () =>
+            void InstallFrom(string folder, Type error)
             {
-                Assert.IsType<WebException>(Callbacks.Run(() => new IG.InstallationSteps.Installation(new AutoResetEvent(false)).PerformInstall()));
-                Assert.IsType<WebException>(Callbacks.Run(() => new FS.InstallationSteps.Installation(new AutoResetEvent(false)).PerformInstall()));
-            });
+                Environment.SetEnvironmentVariable("INGENIOUS_ZIP_DOWNLOAD_LINK", new Uri(Path.Combine(folder, "CFInGeniousFiles.zip")).AbsoluteUri);
+                Environment.SetEnvironmentVariable("FILESECURE_ZIP_DOWNLOAD_LINK", new Uri(Path.Combine(folder, "CFFileSecureFiles.zip")).AbsoluteUri);
+                Assert.IsType(error, Callbacks.Run(() => new IG.InstallationSteps.Installation(done).PerformInstall()));
+                Assert.IsType(error, Callbacks.Run(() => new FS.InstallationSteps.Installation(done).PerformInstall()));
+            }
 
+            // A download that fails is not extracted; a package that can't be extracted is not installed.
+            string output = Machine.Capture(work, () => InstallFrom(Machine.WorkFolder("no-packages"), typeof(WebException)));
             Assert.DoesNotContain("Extracting installation files...", output);
+            Machine.Capture(work, () => InstallFrom(damaged, typeof(InvalidDataException)));
+
+            Assert.False(done.WaitOne(0));
+            Assert.False(Directory.Exists(Machine.Common));
+            Assert.Null(Machine.Service("CalneRel InGenious"));
+            Assert.Null(Machine.Service("CalneRel FileSecure"));
             Assert.False(File.Exists(Path.Combine(work, "CFInGeniousFiles.zip")));
             Assert.False(File.Exists(Path.Combine(work, "CFFileSecureFiles.zip")));
         }
@@ -104,27 +117,6 @@ namespace Installers.Tests
                     SetSynchronizationContext(previous);
                 }
             }
-        }
-
-        [Fact]
-        public void ADamagedPackageStopsTheInstall()
-        {
-            string work = Machine.WorkFolder("damaged");
-            string ingenious = Path.Combine(work, "CFInGeniousFiles.zip");
-            string filesecure = Path.Combine(work, "CFFileSecureFiles.zip");
-            Packages.InGenious(ingenious);
-            Packages.FileSecure(filesecure);
-            Packages.DamageLastEntry(ingenious);
-            Packages.DamageLastEntry(filesecure);
-
-            Assert.Throws<InvalidDataException>(() => Machine.Capture(work, () => InstallInGenious(Path.Combine(work, "apps"))));
-            Assert.Throws<InvalidDataException>(() => Machine.Capture(work, () => InstallFileSecure(Path.Combine(work, "apps"))));
-
-            Assert.False(Directory.Exists(Machine.Common));
-            Assert.Null(Machine.Service("CalneRel InGenious"));
-            Assert.Null(Machine.Service("CalneRel FileSecure"));
-            Assert.False(File.Exists(ingenious));
-            Assert.False(File.Exists(filesecure));
         }
 
         internal static void InstallInGenious(string folder, string prefs = null)

@@ -71,6 +71,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                     throw download.Error ?? new OperationCanceledException("The download was cancelled.");
                }
 
+               bool isInstalled = false;
                try
                {
                     Console.WriteLine("Extracting installation files...");
@@ -124,10 +125,15 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                     }
 
                     System.Threading.Thread.Sleep(500);
+                    isInstalled = true;
                }
                finally
                {
-                    installationCompletedEvent.Set();
+                    /* A failed install is not signalled as completed: its error ends the run */
+                    if (isInstalled)
+                    {
+                         installationCompletedEvent.Set();
+                    }
                }
           }
 

@@ -81,6 +81,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                 throw download.Error ?? new OperationCanceledException("The download was cancelled.");
             }
 
+            bool isInstalled = false;
             try
             {
                 Console.WriteLine("Extracting installation files...");
@@ -137,10 +138,15 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                 RunHealthCheckPS();
 
                 Console.WriteLine("InGenious installed Successfully");
+                isInstalled = true;
             }
             finally
             {
-                installationCompletedEvent.Set();
+                // A failed install is not signalled as completed: its error ends the run.
+                if (isInstalled)
+                {
+                    installationCompletedEvent.Set();
+                }
             }
         }
 
