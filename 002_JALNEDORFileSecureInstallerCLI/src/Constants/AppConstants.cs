@@ -16,7 +16,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Constants
         public const string SERVICE_NAME = "CalneRel FileSecure";
         public const string COMMONS_FOLDER_PATH = @"\CalneRel\Common\";
         public const string ADMIN_CONSOLE_FILENAME = "JALNEDOR.FileSecure.UIApp.exe";
-        public const string FILESECURE_ECRYPTED_SCHEDULER_NAME = @"JALNEDOR.FileSecure.App.exe";
+        public const string FILESECURE_ENCRYPTED_SCHEDULER_NAME = @"JALNEDOR.FileSecure.App.exe";
 
         public const string ZIP_FILENAME = "CFFileSecureFiles.zip";
 

@@ -27,7 +27,7 @@ namespace JALNEDOR.InGenious.Installer.CLI
         public string InstallationDirectory { get; set; }
 
         [Option('i', "ig-config-file", Required = false, HelpText = "InGenious config.ini file path.")]
-        public string InGeneniousConfgFile { get; set; }
+        public string InGeniousConfigFile { get; set; }
 
         [Option('f', "fs-config-file", Required = false, HelpText = "FileSecure config.json file path.")]
         public string FileSecureConfigFile { get; set; }
@@ -113,10 +113,10 @@ namespace JALNEDOR.InGenious.Installer.CLI
                     // The ini file is optional: a missing path or another extension is ignored
                     // without a message. One that can't be loaded stops the run, as its settings
                     // would be saved over the installed ones.
-                    if (System.IO.File.Exists(options.InGeneniousConfgFile) && 
-                    Path.GetExtension(options.InGeneniousConfgFile).Equals(".ini", StringComparison.OrdinalIgnoreCase))
+                    if (System.IO.File.Exists(options.InGeniousConfigFile) && 
+                    Path.GetExtension(options.InGeniousConfigFile).Equals(".ini", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (!AppPreferences.UserPrefs.LoadUserPrefs(options.InGeneniousConfgFile))
+                        if (!AppPreferences.UserPrefs.LoadUserPrefs(options.InGeniousConfigFile))
                         {
                             DisplayError("A valid config.ini file is required.");
                             return;

@@ -34,8 +34,8 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
 
         public static bool DeleteFile { get; set; }
 
-        public static FileDetectionAction InfectionDetectectionAction { get; set; }
-        public static FileDetectionAction SuspicionDetectectionAction { get; set; }
+        public static FileDetectionAction InfectionDetectionAction { get; set; }
+        public static FileDetectionAction SuspicionDetectionAction { get; set; }
         public static double InfectionDetectionThreshold { get; set; }
         public static double SuspicionDetectionThreshold { get; set; }
 
@@ -71,8 +71,8 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
                 ScanFrequency = (ScanFrequency)Convert.ToInt32(data["SETTINGS"]["SCAN_FREQUENCY"]);
                 DailyScanTime = Convert.ToDateTime(data["SETTINGS"]["DAILY_SCAN_TIME"]);
                 ScanType = (ScanType)Convert.ToInt32(data["SETTINGS"]["SCAN_TYPE"]);
-                InfectionDetectectionAction = (FileDetectionAction)Convert.ToInt32(data["SETTINGS"]["INFECTED_FILE_DETECTION_ACTION"]);
-                SuspicionDetectectionAction = (FileDetectionAction)Convert.ToInt32(data["SETTINGS"]["SUSPICIOUS_FILE_DETECTION_ACTION"]);
+                InfectionDetectionAction = (FileDetectionAction)Convert.ToInt32(data["SETTINGS"]["INFECTED_FILE_DETECTION_ACTION"]);
+                SuspicionDetectionAction = (FileDetectionAction)Convert.ToInt32(data["SETTINGS"]["SUSPICIOUS_FILE_DETECTION_ACTION"]);
                 DeleteFile = Convert.ToBoolean(data["MALWARE"]["DELETE_FILE"]);
                 EnableEmailAlert = Convert.ToBoolean(data["SETTINGS"]["SEND_EMAIL"]);
                 EnableTextAlert = Convert.ToBoolean(data["SETTINGS"]["SEND_TEXT"]);
@@ -117,8 +117,8 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
                 data["SETTINGS"]["SCAN_FREQUENCY"] = Convert.ToString(Convert.ToInt32(ScanFrequency));
                 data["SETTINGS"]["DAILY_SCAN_TIME"] = Convert.ToString(DailyScanTime);
                 data["SETTINGS"]["SCAN_TYPE"] = Convert.ToString(Convert.ToInt32(ScanType));
-                data["SETTINGS"]["INFECTED_FILE_DETECTION_ACTION"] = Convert.ToString(Convert.ToInt32(InfectionDetectectionAction));
-                data["SETTINGS"]["SUSPICIOUS_FILE_DETECTION_ACTION"] = Convert.ToString(Convert.ToInt32(SuspicionDetectectionAction));
+                data["SETTINGS"]["INFECTED_FILE_DETECTION_ACTION"] = Convert.ToString(Convert.ToInt32(InfectionDetectionAction));
+                data["SETTINGS"]["SUSPICIOUS_FILE_DETECTION_ACTION"] = Convert.ToString(Convert.ToInt32(SuspicionDetectionAction));
                 data["MALWARE"]["DELETE_FILE"] = Convert.ToString(DeleteFile);
                 data["SETTINGS"]["SEND_EMAIL"] = Convert.ToString(EnableEmailAlert);
                 data["SETTINGS"]["SEND_TEXT"] = Convert.ToString(EnableTextAlert);

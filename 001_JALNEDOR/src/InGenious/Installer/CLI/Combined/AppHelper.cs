@@ -26,14 +26,14 @@ namespace JALNEDOR.InGenious.Installer.CLI.Combined
             return exists;
         }
 
-        public static bool IsAppInstalled(string sericeName)
+        public static bool IsAppInstalled(string serviceName)
         {
             bool exists = false;
             ServiceController[] scServices;
             scServices = ServiceController.GetServices();
             foreach (ServiceController scTemp in scServices)
             {
-                if (scTemp.ServiceName == sericeName)
+                if (scTemp.ServiceName == serviceName)
                 {
                     exists = true;
                 }

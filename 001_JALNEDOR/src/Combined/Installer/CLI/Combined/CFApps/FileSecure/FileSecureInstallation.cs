@@ -20,9 +20,9 @@ namespace JALNEDOR.Combined.Installer.CLI.Combined.CFApps.FileSecure
         /// <summary>
         /// Call Install FileSecure
         /// </summary>
-        /// <param name="configFilePah">Path to config/json containing config.</param>
+        /// <param name="configFilePath">Path to config/json containing config.</param>
         /// <returns></returns>
-        public static async Task InstallFileSecure(string configFilePah)
+        public static async Task InstallFileSecure(string configFilePath)
         {
             Console.WriteLine("Starting FileSecure installation...");
             string fileSecureExePath = Path.Combine(Directory.GetCurrentDirectory(), @"Combined\CFApps\FileSecure\CLI", "installFileSecure.exe");
@@ -35,7 +35,7 @@ namespace JALNEDOR.Combined.Installer.CLI.Combined.CFApps.FileSecure
                 installationPath = directory.Parent.FullName;
             }
             // A null config path still passes -f, followed by an empty quoted value.
-            string parameters = "-u " + QuoteArgument(Information.UserInfo.Username) + " -c " + QuoteArgument(Information.UserInfo.CompanyId) + " -l " + QuoteArgument(installationPath) + " -f " + QuoteArgument(configFilePah);
+            string parameters = "-u " + QuoteArgument(Information.UserInfo.Username) + " -c " + QuoteArgument(Information.UserInfo.CompanyId) + " -l " + QuoteArgument(installationPath) + " -f " + QuoteArgument(configFilePath);
             await Task.Run(() =>
             {
                 ProcessHelper installer = new ProcessHelper();
