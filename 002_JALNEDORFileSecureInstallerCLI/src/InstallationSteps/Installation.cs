@@ -18,9 +18,9 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
           private string finalPath;
           private readonly System.Threading.AutoResetEvent installationCompletedEvent;
 
-          public Installation(System.Threading.AutoResetEvent loggedInEvent)
+          public Installation(System.Threading.AutoResetEvent installationCompletedEvent)
           {
-               installationCompletedEvent = loggedInEvent;
+               this.installationCompletedEvent = installationCompletedEvent;
           }
 
           public async System.Threading.Tasks.Task PerformInstall()
@@ -55,7 +55,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                _downloadProgress.Report((double)e.ProgressPercentage / 100);
           }
 
-          private void Client_DownloadFileCompleted(object p1, object p2)
+          private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
           {
                if (_downloadProgress != null)
                {
@@ -65,10 +65,10 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
 
                /* A failed or cancelled download stops the install. Its partial file is deleted, or the
                   next run would take it as downloaded. */
-               if (p2 is AsyncCompletedEventArgs download && (download.Error != null || download.Cancelled))
+               if (e != null && (e.Error != null || e.Cancelled))
                {
                     File.Delete(finalPath);
-                    throw download.Error ?? new OperationCanceledException("The download was cancelled.");
+                    throw e.Error ?? new OperationCanceledException("The download was cancelled.");
                }
 
                bool isInstalled = false;
@@ -144,15 +144,15 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                classesKey.SetValue("", "filesecurefile");
                classesKey.Close();
 
-               Microsoft.Win32.RegistryKey str = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
-               Microsoft.Win32.RegistryKey shell = str.CreateSubKey("shell", true);
+               Microsoft.Win32.RegistryKey fileTypeKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
+               Microsoft.Win32.RegistryKey shell = fileTypeKey.CreateSubKey("shell", true);
                Microsoft.Win32.RegistryKey open = shell.CreateSubKey("open");
                Microsoft.Win32.RegistryKey command = open.CreateSubKey("command");
                command.SetValue("", string.Format("\"{0}\" \"%1\" \"1\"", decryptPath));
                command.Close();
                open.Close();
                shell.Close();
-               str.Close();
+               fileTypeKey.Close();
 
                Microsoft.Win32.RegistryKey shellKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"filesecurefile", true);
                Microsoft.Win32.RegistryKey decryptShell = shellKey.CreateSubKey("shell", true);
@@ -173,13 +173,13 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
 
 
                Microsoft.Win32.RegistryKey starKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("*", true);
-               Microsoft.Win32.RegistryKey Contextkey = starKey.OpenSubKey("shell", true);
-               Microsoft.Win32.RegistryKey menuKey = Contextkey.CreateSubKey("Encrypt with FileSecure", true);
-               Microsoft.Win32.RegistryKey cont_command = menuKey.CreateSubKey("command", true);
-               cont_command.SetValue("", string.Format("\"{0}\" \"%1\"", encryptPath));
-               cont_command.Close();
+               Microsoft.Win32.RegistryKey contextKey = starKey.OpenSubKey("shell", true);
+               Microsoft.Win32.RegistryKey menuKey = contextKey.CreateSubKey("Encrypt with FileSecure", true);
+               Microsoft.Win32.RegistryKey encryptCommand = menuKey.CreateSubKey("command", true);
+               encryptCommand.SetValue("", string.Format("\"{0}\" \"%1\"", encryptPath));
+               encryptCommand.Close();
                menuKey.Close();
-               Contextkey.Close();
+               contextKey.Close();
                starKey.Close();
           }
 
@@ -212,10 +212,10 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                          else
                          {
                               string fullFileName = entry.FullName;
-                              int lastIndexOf = fullFileName.LastIndexOf('/');
-                              if (lastIndexOf != -1)
+                              int lastSlashIndex = fullFileName.LastIndexOf('/');
+                              if (lastSlashIndex != -1)
                               {
-                                   string newDirectory = fullFileName.Substring(0, lastIndexOf);
+                                   string newDirectory = fullFileName.Substring(0, lastSlashIndex);
                                    if (!Directory.Exists(Path.Combine(extractionPath, newDirectory)))
                                    {
                                         _ = Directory.CreateDirectory(Path.Combine(extractionPath, newDirectory));
@@ -249,11 +249,11 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
 
                shortcut.Description = description;
                shortcut.IconLocation = shortIcon;
-               string[] split = targetFileLocation.Split(new char[] { '\\' });
-               string result = string.Join("\\", split.Skip(0).Take(split.Length - 1));
+               string[] pathParts = targetFileLocation.Split(new char[] { '\\' });
+               string workingDirectory = string.Join("\\", pathParts.Take(pathParts.Length - 1));
 
 
-               shortcut.WorkingDirectory = result;
+               shortcut.WorkingDirectory = workingDirectory;
                shortcut.TargetPath = targetFileLocation;
                shortcut.Save();
           }

@@ -6,8 +6,8 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
      {
           public static void Set(string installationDir, bool? isCreateDesktopShortcut, bool? isCreateStartmenuShortcut)
           {
-               string pFilesPath = Constants.Utility.GetProgramFilesFolder() ?? "";
-               Information.UserPrefs.InstallationFolder = Path.Combine(string.IsNullOrWhiteSpace(installationDir) ? pFilesPath : installationDir, "CalneRel", "FileSecure");
+               string programFilesFolder = Constants.Utility.GetProgramFilesFolder() ?? "";
+               Information.UserPrefs.InstallationFolder = Path.Combine(string.IsNullOrWhiteSpace(installationDir) ? programFilesFolder : installationDir, "CalneRel", "FileSecure");
 
                Information.UserPrefs.IsCreateDesktopShortcut = isCreateDesktopShortcut != false;
                Information.UserPrefs.IsCreateStartmenuShortcut = isCreateStartmenuShortcut != false;

@@ -39,22 +39,22 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
 
                await Task.Delay(1000);
                var desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-               var Path = System.IO.Path.Combine(desktopDir, "My Secured Documents");
-               if (Directory.Exists(Path))
+               var securedDocumentsPath = Path.Combine(desktopDir, "My Secured Documents");
+               if (Directory.Exists(securedDocumentsPath))
                {
-                    Directory.Delete(Path,true);
+                    Directory.Delete(securedDocumentsPath,true);
                }
 
-               var locationPath = System.IO.Path.Combine(desktopDir, @"CalneRel Security.lnk");
-               if (File.Exists(locationPath))
+               var desktopShortcutPath = Path.Combine(desktopDir, @"CalneRel Security.lnk");
+               if (File.Exists(desktopShortcutPath))
                {
-                    File.Delete(locationPath);
+                    File.Delete(desktopShortcutPath);
                }
 
-               var filePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "CalneRel Security.lnk");
-               if (File.Exists(filePath))
+               var startMenuShortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "CalneRel Security.lnk");
+               if (File.Exists(startMenuShortcutPath))
                {
-                    File.Delete(filePath);
+                    File.Delete(startMenuShortcutPath);
                }
 
                await Task.Delay(1000);
@@ -169,7 +169,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
                dir.Attributes = FileAttributes.Normal;
           }
 
-          public static void UninstallService(string ExeFilename)
+          public static void UninstallService(string exeFilename)
           {
                try
                {

@@ -187,13 +187,13 @@ namespace JALNEDOR.InGenious.Installer.CLI
                         InstallationSteps.InstallationDir.Set(options.InstallationDirectory, true, true);
                         // Passed to the installation; E360 and FileSecure start only once it is
                         // signalled.
-                        AutoResetEvent ire = new AutoResetEvent(false);
+                        AutoResetEvent installationCompletedEvent = new AutoResetEvent(false);
                         Console.WriteLine("Starting install...");
-                        var installation = new InstallationSteps.Installation(ire);
+                        var installation = new InstallationSteps.Installation(installationCompletedEvent);
                         installation.PerformInstall().GetAwaiter().GetResult();
                         // After 100 minutes without a signal the two applications are skipped
                         // without a message.
-                        if (ire.WaitOne(TimeSpan.FromMinutes(100)))
+                        if (installationCompletedEvent.WaitOne(TimeSpan.FromMinutes(100)))
                         {
                             // Wait for response from service installation
                             JALNEDOR.Combined.Installer.CLI.Combined.CFApps.E360.E360Installation.InstallE360().GetAwaiter().GetResult();

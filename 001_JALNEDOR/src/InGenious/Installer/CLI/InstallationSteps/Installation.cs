@@ -4,6 +4,7 @@ using JALNEDOR.InGenious.Installer.CLI.Utility;
 using IWshRuntimeLibrary;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration.Install;
 using System.IO;
 using System.IO.Compression;
@@ -25,9 +26,9 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
 
         private ProgressBar _downloadProgress;
 
-        public Installation(AutoResetEvent loggedInEvent)
+        public Installation(AutoResetEvent installationCompletedEvent)
         {
-            installationCompletedEvent = loggedInEvent;
+            this.installationCompletedEvent = installationCompletedEvent;
         }
 
         public async Task PerformInstall()
@@ -65,7 +66,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
             _downloadProgress.Report((double)e.ProgressPercentage / 100);
         }
 
-        private void Client_DownloadFileCompleted(object p1, object p2)
+        private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             if (_downloadProgress != null)
             {
@@ -75,10 +76,10 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
 
             // A failed or cancelled download stops the install. Its partial file is deleted, or the
             // next run would take it as downloaded.
-            if (p2 is System.ComponentModel.AsyncCompletedEventArgs download && (download.Error != null || download.Cancelled))
+            if (e != null && (e.Error != null || e.Cancelled))
             {
                 File.Delete(finalPath);
-                throw download.Error ?? new OperationCanceledException("The download was cancelled.");
+                throw e.Error ?? new OperationCanceledException("The download was cancelled.");
             }
 
             bool isInstalled = false;
@@ -231,10 +232,10 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
                     else
                     {
                         var fileName = entry.FullName;
-                        var previousWorkPoint = fileName.LastIndexOf('/');
-                        if (previousWorkPoint != -1)
+                        var lastSlashIndex = fileName.LastIndexOf('/');
+                        if (lastSlashIndex != -1)
                         {
-                            var path = fileName.Substring(0, previousWorkPoint);
+                            var path = fileName.Substring(0, lastSlashIndex);
                             if (!Directory.Exists(Path.Combine(extractionPath, path)))
                             {
                                 Directory.CreateDirectory(Path.Combine(extractionPath, path));
@@ -267,10 +268,10 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
             shortcut.Description = description;
             shortcut.IconLocation = shortIcon;
 
-            var v_arraySplit = targetFileLocation.Split('\\');
-            var v_lastIn_StringArray = string.Join("\\", v_arraySplit.Skip(0).Take(v_arraySplit.Length - 1));
+            var pathParts = targetFileLocation.Split('\\');
+            var workingDirectory = string.Join("\\", pathParts.Take(pathParts.Length - 1));
 
-            shortcut.WorkingDirectory = v_lastIn_StringArray;
+            shortcut.WorkingDirectory = workingDirectory;
             shortcut.TargetPath = targetFileLocation;
             shortcut.Save();
         }

@@ -245,7 +245,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
         /// Stops the service, kills its processes, then deletes its registration; any failure still
         /// runs the delete.
         /// </summary>
-        public static void UninstallService(string ExeFilename)
+        public static void UninstallService(string exeFilename)
         {
             try
             {
