@@ -16,7 +16,6 @@ namespace JALNEDOR.FileSecure.Installer.CLI.AppPreferences
 
         public static bool LoadUserConfig(string configFilePath)
         {
-            bool ret = true;
             if (string.IsNullOrWhiteSpace(configFilePath) || !File.Exists(configFilePath))
             {
                 throw new InvalidDataException("A valid config.json file path is required.");
@@ -28,7 +27,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.AppPreferences
             //Clear credential information that is not required for the File Secure Service
             Config.Username = Config.Password = Config.CompanyId = string.Empty;
 
-            return ret;
+            return true;
         }
         internal static void SaveUserConfig()
         {
@@ -56,7 +55,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.AppPreferences
                 Config.CompanyId = UserInfo.CompanyId;
                 Config.EncryptionKey = UserInfo.EncryptionKey;
 
-                if (Config.FoldersToEncrypt == null || Config.FoldersToEncrypt?.Count == 0)
+                if (Config.FoldersToEncrypt == null || Config.FoldersToEncrypt.Count == 0)
                 {
                     Config.FoldersToEncrypt = new List<string>
                         { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "My Secured Documents") };

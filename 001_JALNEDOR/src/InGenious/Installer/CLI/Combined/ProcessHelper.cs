@@ -44,7 +44,6 @@ namespace JALNEDOR.InGenious.Installer.CLI.Combined
             proc.BeginOutputReadLine();
             proc.BeginErrorReadLine();
             proc.WaitForExit();
-            proc.WaitForExit();
             proc.Close();
 
             return result;

@@ -261,7 +261,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
 
         public static void CreateShortcut(string shortcutName, string shortcutPath, string targetFileLocation, string description, string shortIcon)
         {
-            string shortcutLocation = System.IO.Path.Combine(shortcutPath, shortcutName + ".lnk");
+            string shortcutLocation = Path.Combine(shortcutPath, shortcutName + ".lnk");
             WshShell shell = new WshShell();
             IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutLocation);
 
@@ -346,8 +346,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.InstallationSteps
         /// <param name="executableFilename">Path of the service executable to install</param>
         public void InstallService(string executableFilename)
         {
-            var executableFile = executableFilename;
-            using (AssemblyInstaller inst = new AssemblyInstaller(executableFile, null))
+            using (AssemblyInstaller inst = new AssemblyInstaller(executableFilename, null))
             {
                 inst.UseNewContext = true;
                 inst.Install(null);

@@ -236,7 +236,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
                 file.Attributes = FileAttributes.Normal;
             }
 
-            dir.Attributes = System.IO.FileAttributes.Normal;
+            dir.Attributes = FileAttributes.Normal;
         }
 
         
