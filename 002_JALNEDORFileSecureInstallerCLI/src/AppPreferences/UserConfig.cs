@@ -33,7 +33,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.AppPreferences
         {
             try
             {
-                ConfigFilePath = Constants.Utility.GetProgramFilesFolder() + Constants.AppConstants.COMMONS_FOLDER_PATH + "config.json";
+                ConfigFilePath = Constants.Utility.GetProgramFilesFolder() + Constants.AppConstants.COMMONS_FOLDER_PATH + Constants.AppConstants.CONFIG_FILE_NAME;
 
                 if (Config == null)
                 {

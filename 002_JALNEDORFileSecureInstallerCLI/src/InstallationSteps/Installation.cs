@@ -30,7 +30,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
 
                Console.WriteLine("Downloading installation package... ");
                string downloadURL = Environment.GetEnvironmentVariable("FILESECURE_ZIP_DOWNLOAD_LINK") ?? @"https://downloads.example/download/CalneRel%20FileSecure.zip";
-               string archiveFileName = "CFFileSecureFiles.zip";
+               string archiveFileName = Constants.AppConstants.ZIP_FILENAME;
                string downloadDirectoryAppData = Constants.Utility.GetApplicationDirectory();
                finalPath = Path.Combine(downloadDirectoryAppData, archiveFileName);
 
@@ -79,7 +79,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                     ExtractProgramFiles(finalPath, programFilesFolder);
 
                     Console.WriteLine("Registering application files...");
-                    string productFolder = Constants.Utility.GetProgramFilesFolder() + "\\CalneRel\\Common\\";
+                    string productFolder = Constants.Utility.GetProgramFilesFolder() + Constants.AppConstants.COMMONS_FOLDER_PATH;
                     if (!Directory.Exists(productFolder))
                     {
                          _ = Directory.CreateDirectory(productFolder);
@@ -96,20 +96,20 @@ namespace JALNEDOR.FileSecure.Installer.CLI.InstallationSteps
                     Console.WriteLine("Creating application shortcuts...");
 
                     InstallService(programFilesFolder + "\\JALNEDOR.FileSecure.App.exe");
-                    using ServiceController serv = new("CalneRel FileSecure");
+                    using ServiceController serv = new(Constants.AppConstants.SERVICE_NAME);
 
                     serv.Start();
 
                     if (Information.UserPrefs.IsCreateStartmenuShortcut)
                     {
-                         string targetFileLocation = Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.UIApp.exe");
+                         string targetFileLocation = Path.Combine(programFilesFolder, Constants.AppConstants.ADMIN_CONSOLE_FILENAME);
                          string shortcutLocation = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
 
                          CreateShortcut("CalneRel Security", shortcutLocation, targetFileLocation, "FileSecure Admin Console", Path.Combine(programFilesFolder, "logo.ico"));
                     }
                     if (Information.UserPrefs.IsCreateDesktopShortcut)
                     {
-                         string targetFileLocation = Path.Combine(programFilesFolder, "JALNEDOR.FileSecure.UIApp.exe");
+                         string targetFileLocation = Path.Combine(programFilesFolder, Constants.AppConstants.ADMIN_CONSOLE_FILENAME);
                          string shortcutLocation = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 
                          CreateShortcut("CalneRel Security", shortcutLocation, targetFileLocation, "FileSecure Admin Console", Path.Combine(programFilesFolder, "logo.ico"));

@@ -95,7 +95,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
                RegistryKey system = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true);
                RegistryKey controlSet = system.OpenSubKey(@"CurrentControlSet", true);
                RegistryKey services = controlSet.OpenSubKey(@"Services", true);
-               services.DeleteSubKeyTree("CalneRel FileSecure", false);
+               services.DeleteSubKeyTree(Constants.AppConstants.SERVICE_NAME, false);
                services.Close();
                controlSet.Close();
                system.Close();
@@ -117,7 +117,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
                RegistryKey system = Registry.LocalMachine.OpenSubKey(@"SYSTEM", true);
                RegistryKey controlSet = system.OpenSubKey(@"CurrentControlSet", true);
                RegistryKey services = controlSet.OpenSubKey(@"Services", true);
-               RegistryKey service = services?.OpenSubKey("CalneRel FileSecure", true);
+               RegistryKey service = services?.OpenSubKey(Constants.AppConstants.SERVICE_NAME, true);
                string path = Convert.ToString(service?.GetValue("ImagePath"));
                service?.Close();
 
@@ -173,7 +173,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.UninstallationSteps
           {
                try
                {
-                    using ServiceController service = new("CalneRel FileSecure");
+                    using ServiceController service = new(Constants.AppConstants.SERVICE_NAME);
                     if (service.Status == ServiceControllerStatus.Running)
                     {
                          service.Stop();

@@ -13,7 +13,7 @@ namespace JALNEDOR.FileSecure.Installer.CLI.Utility
 
                foreach (ServiceController scTemp in scServices)
                {
-                    if (scTemp.ServiceName == "CalneRel FileSecure")
+                    if (scTemp.ServiceName == Constants.AppConstants.SERVICE_NAME)
                     {
                          isInstalled = true;
                     }

@@ -49,7 +49,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.AppPreferences
             bool result = true;
             try
             {
-                SettingsFilePath = $"{Constants.Utility.GetProgramFilesFolder()}\\CalneRel\\Common\\config.ini";
+                SettingsFilePath = Constants.Utility.GetProgramFilesFolder() + Common.Constants.AppConstants.CONFIG_INI_FILE_PATH;
                 var data = IniHelper.ReadIniFromFile(settingsFilePath);
 
                 AlertEmailAddress = data["DATA"]["EMAIL_ADDRESS"];

@@ -73,7 +73,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             await Task.Delay(1000);
 
             // The same executable used for installing, now given only -f.
-            string e360ExePath = Path.Combine(Directory.GetCurrentDirectory(), @"Combined\CFApps\E360\CLI", "installE360.exe");
+            string e360ExePath = Path.Combine(Directory.GetCurrentDirectory(), CombinedConstants.E360ExecutablePath, CombinedConstants.E360ExecutableName);
             ProcessHelper installer = new ProcessHelper();
             installer.ProgressChanged += Installer_ProgressChanged;
             installer.ExecuteAsAdmin(e360ExePath, "-f");
@@ -84,7 +84,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             Console.WriteLine("Uninstalling CalneRel FileSecure...");
             await Task.Delay(1000);
 
-            string fileSecureExePath = Path.Combine(Directory.GetCurrentDirectory(), @"Combined\CFApps\FileSecure\CLI", "installFileSecure.exe");
+            string fileSecureExePath = Path.Combine(Directory.GetCurrentDirectory(), CombinedConstants.FileSecureExecutablePath, CombinedConstants.FileSecureExecutableName);
             ProcessHelper installer = new ProcessHelper();
             installer.ProgressChanged += Installer_ProgressChanged;
             installer.ExecuteAsAdmin(fileSecureExePath, "-f");
@@ -126,7 +126,7 @@ namespace JALNEDOR.InGenious.Installer.CLI.UninstallationSteps
             try
             {
                 // This also repoints the shared settings path for the rest of the run.
-                AppPreferences.UserPrefs.SettingsFilePath = Constants.Utility.GetProgramFilesFolder() + @"\CalneRel\Common\config.ini";
+                AppPreferences.UserPrefs.SettingsFilePath = Constants.Utility.GetProgramFilesFolder() + Common.Constants.AppConstants.CONFIG_INI_FILE_PATH;
                 var iniData = Utility.IniHelper.ReadIniFromFile(AppPreferences.UserPrefs.SettingsFilePath);
                 // Convert.ToString(true) stores "True".
                 iniData["SETTINGS"]["USER_CHANGE_ABLE_SETTINGS"] = Convert.ToString(true);

@@ -25,7 +25,7 @@ namespace JALNEDOR.Combined.Installer.CLI.Combined.CFApps.E360
             Console.WriteLine("Starting Eterprise 360 installation...");
             await Task.Delay(1000);
 
-            string e360ExePath = Path.Combine(Directory.GetCurrentDirectory(), @"Combined\CFApps\E360\CLI", "installE360.exe");
+            string e360ExePath = Path.Combine(Directory.GetCurrentDirectory(), CombinedConstants.E360ExecutablePath, CombinedConstants.E360ExecutableName);
             string installationPath = Information.UserPrefs.InstallationFolder;
             DirectoryInfo directory = new DirectoryInfo(installationPath);
             // Same root rule as FileSecure: D:\X\CalneRel is passed as D:\X.

@@ -25,7 +25,7 @@ namespace JALNEDOR.Combined.Installer.CLI.Combined.CFApps.FileSecure
         public static async Task InstallFileSecure(string configFilePath)
         {
             Console.WriteLine("Starting FileSecure installation...");
-            string fileSecureExePath = Path.Combine(Directory.GetCurrentDirectory(), @"Combined\CFApps\FileSecure\CLI", "installFileSecure.exe");
+            string fileSecureExePath = Path.Combine(Directory.GetCurrentDirectory(), CombinedConstants.FileSecureExecutablePath, CombinedConstants.FileSecureExecutableName);
             string installationPath = Information.UserPrefs.InstallationFolder;
             DirectoryInfo directory = new DirectoryInfo(installationPath);
             // The child installer takes the root folder, so a trailing CalneRel folder is replaced
